@@ -10,6 +10,7 @@ using System.IO;
 using Finkit.ManicTime.Shared.Helpers;
 using System.Net.Sockets;
 using Finkit.ManicTime.Shared.Logging;
+using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 
 namespace Plugins.Socket
 {
