@@ -16,7 +16,7 @@ namespace Plugins.Socket
 {
     public class DocumentSocketServer
     {
-        public static Dictionary<string, string> _mapProcessNames = new Dictionary<string, string>()
+        public static Dictionary<string, string> _mapProcessNames = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase)
         {
             { "Opera", "Opera" },
             { "Opera_min", "Opera" },

@@ -38,10 +38,12 @@ public class PluginTests
 	{
 		send(9821,
 			new { ProcessId = 101, Url = "https://id.example/", DocumentType = "web" },
-			new { ProcessName = "Firefox", Url = "https://name.example/", DocumentType = "web" });
+			new { ProcessName = "Firefox", Url = "https://name.example/", DocumentType = "web" },
+			new { ProcessName = "Opera", Url = "https://opera.example/", DocumentType = "web" });
 
 		Assert.Equal("https://id.example/", document("chrome", 101).DocumentName);
 		Assert.Equal("https://name.example/", document("FIREFOX", 102).DocumentName);
+		Assert.Equal("https://opera.example/", document("Opera_min", 103).DocumentName);
 		Assert.Null(document("unknown", 104));
 	}
 
