@@ -25,7 +25,7 @@ public class PluginTests
 		foreach (var message in messages)
 			client.SendAsync(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(message)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
 		Thread.Sleep(200);
-		client.CloseAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
+		client.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "", CancellationToken.None).Wait();
 	}
 
 	static DocumentInfo document(string processName, int processId)
