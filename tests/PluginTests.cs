@@ -60,11 +60,14 @@ public class PluginTests
 
 		var page = document("", 201);
 		Assert.Equal(("Page", "https://a.example/x", "https://a.example/x", "web"), (page.Title, page.DocumentName, page.DocumentGroupName, page.DocumentType));
-		Assert.Equal(("Doc", "Group"), (document("", 202).DocumentName, document("", 202).DocumentGroupName));
-		Assert.Equal(("http://www.b.example/z", "www.b.example"), (document("", 203).DocumentName, document("", 203).DocumentGroupName));
+		var given = document("", 202);
+		Assert.Equal(("Doc", "Group"), (given.DocumentName, given.DocumentGroupName));
+		var newTab = document("", 203);
+		Assert.Equal(("http://www.b.example/z", "www.b.example"), (newTab.DocumentName, newTab.DocumentGroupName));
 		Assert.Null(document("", 204));
 		Assert.Equal("notes.txt", document("", 205).DocumentGroupName);
-		Assert.Equal(("https://c.example/", "private"), (document("", 206).DocumentName, document("", 206).DocumentType));
+		var privateTab = document("", 206);
+		Assert.Equal(("https://c.example/", "private"), (privateTab.DocumentName, privateTab.DocumentType));
 	}
 
 	[Fact]
