@@ -101,13 +101,13 @@ namespace Plugins.Socket
 			}
 
 			var documentType = message.DocumentType;
-			var document = message.Document ?? proccessUrl(message.Url, documentType);
+			var document = message.Document ?? processUrl(message.Url, documentType);
 			if (document == null)
 			{
 				return null;
 			}
 
-			var documentGroup = message.DocumentGroup ?? proccessDocumentName(document, documentType);
+			var documentGroup = message.DocumentGroup ?? processDocumentName(document, documentType);
 
 			return new DocumentInfo()
 			{
@@ -126,7 +126,7 @@ namespace Plugins.Socket
 			return mapToDocumentInfo(message);
 		}
 
-		private static string proccessUrl(string url, string documentType)
+		private static string processUrl(string url, string documentType)
 		{
 			bool isNewTab = documentType == "newtab";
 			if (!isNewTab)
@@ -143,7 +143,7 @@ namespace Plugins.Socket
 			return uri.ToString();
 		}
 
-		private static string proccessDocumentName(string documentName, string documentType)
+		private static string processDocumentName(string documentName, string documentType)
 		{
 			bool isNewTab = documentType == "newtab";
 			if(isNewTab)
