@@ -8,7 +8,6 @@ using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using System.Timers;
 using System.IO;
 using Finkit.ManicTime.Shared.Helpers;
-using System.Net.Sockets;
 using Finkit.ManicTime.Shared.Logging;
 using ErrorEventArgs = WebSocketSharp.ErrorEventArgs;
 

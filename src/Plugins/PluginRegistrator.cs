@@ -1,6 +1,5 @@
 using ManicTime.Client.Tracker.EventTracking.Publishers.ApplicationTracking;
 using Finkit.ManicTime.Shared.Plugins;
-using Newtonsoft.Json.Linq;
 
 namespace Plugins.Socket
 {
