@@ -84,12 +84,12 @@ namespace Plugins.Socket
 
 		public static DocumentInfo GetDocument(string processName, int processId)
 		{
-			var document = getDocumentMessage(processName, processId);
+			var message = getDocumentMessage(processName, processId);
 
-			if (document == null)
+			if (message == null)
 				return null;
 
-			return mapToDocumentInfo(document);
+			return mapToDocumentInfo(message);
 		}
 
 		private static DocumentInfo mapToDocumentInfo(BrowserMessage message)
@@ -167,21 +167,21 @@ namespace Plugins.Socket
 
 		public static bool IsPrivate(string processName, int processId)
 		{
-			var document = getDocumentMessage(processName, processId);
+			var message = getDocumentMessage(processName, processId);
 
-			return document?.IsPrivate ?? false;
+			return message?.IsPrivate ?? false;
 		}
 
 		private static BrowserMessage getDocumentMessage(string processName, int processId)
 		{
-			var document = DocumentCacheById.GetValueOrDefault(processId);
-			if (document == null)
+			var message = DocumentCacheById.GetValueOrDefault(processId);
+			if (message == null)
 			{
 				var resultProcessName = _mapProcessNames.GetValueOrDefault(processName.ToLower())?.ToLower() ?? processName.ToLower();
-				document = DocumentCacheByProcessName.GetValueOrDefault(resultProcessName);
+				message = DocumentCacheByProcessName.GetValueOrDefault(resultProcessName);
 			}
 
-			return document;
+			return message;
 		}
 	}
 
